@@ -1,0 +1,9 @@
+namespace Evritor.CommonServices
+{
+    public enum ConfigOptions
+    {
+        RestoreConfig,
+        DefaultConfig,
+        UploadNewConfig
+    }
+}

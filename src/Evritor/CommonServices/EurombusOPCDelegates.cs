@@ -1,0 +1,4 @@
+namespace Evritor.CommonServices
+{
+    public delegate void EurombusOPCOnLogUpdateEventHandler(string logMessage);
+}

@@ -1,0 +1,9 @@
+namespace Evritor.CommonServices
+{
+    public enum SuggestedUpgrade
+    {
+        None,
+        Upgrade,
+        Downgrade
+    }
+}
