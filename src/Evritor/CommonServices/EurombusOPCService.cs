@@ -40,6 +40,14 @@ namespace Evritor.CommonServices
 
         private string sourceFilename = null;
 
+        public EurombusOPCService()
+        {
+            eurombusOPCManager = new EurombusOPCManagerLib.EurombusOPCManager();
+            httpManager = new HttpManager();
+            unPackandVerifyUpgrades = new UnPackAndVerifyUpgrades();
+            eurombusOPCManager.EurombusOPCOnLogUpdate += OnLogUpdateEurombusOPCserver;
+        }
+
         //Call this to get (maybe abstracted) network identity for the device
         protected string GetDeviceNetworkIdentity()
         {
