@@ -388,7 +388,7 @@ namespace Evritor.CommonServices
                 {
                     _enableConfigOptionsCombobox = value;
                 }
-                Notify("enableConfigOptionsCombobox");
+                Notify("EnableConfigOptionsCombobox");
             }
         }
         public void UpdateCloneConfigOptionsCombobox()
@@ -805,7 +805,7 @@ namespace Evritor.CommonServices
                 // Not gated by the lock, which lets DisableAllBeforeStartingUpgradeOperation clear
                 // it.
                 _enableEnterUpgradeCloningPassword = value;
-                Notify("enableEnterUpgradeCloningPassword");
+                Notify("EnableEnterUpgradeCloningPassword");
             }
 
         }
@@ -822,7 +822,7 @@ namespace Evritor.CommonServices
                 // Also not gated by the lock; only the ConfigOptions setter and the combobox
                 // update turn it back on.
                 _enableGridRowDetailsCloneFileBrowseButton = value;
-                Notify("enableGridRowDetailsCloneFileBrowseButton");
+                Notify("EnableGridRowDetailsCloneFileBrowseButton");
             }
 
         }
