@@ -47,5 +47,19 @@ namespace Evritor.CommonServices.Tests
             Assert.Equal("40", settings.TftpRetryWaitTime);
             Assert.Equal("15", settings.TimeToWaitForTheDeviceToGoToFUPmode);
         }
+
+        // Here rather than among the OPC service's tests: every UserConfigSettings writes the config file.
+        [Fact]
+        public void VerifyUserConfigSettings_NeedsAnExistingCloneFolder()
+        {
+            var service = new EurombusOPCService();
+            var row = new FirmwareUpgradeData();
+            var settings = new UserConfigSettings();
+            Assert.True(service.VerifyUserConfigSettings("EPack", row, settings));
+
+            settings.CloneFileSavePath = Path.Combine(TestData.NewFolder(), "missing");
+            Assert.False(service.VerifyUserConfigSettings("EPack", row, settings));
+            Assert.Contains("EPack: **** Configured Clone File Save path is not accessible ****", row.LogItems);
+        }
     }
 }
