@@ -300,6 +300,8 @@ namespace Evritor.CommonServices.Tests
             Assert.True(service.CheckAndPerformIDMinstalltion("EPack", "V531", "install-idm.sh"));
 
             Assert.Single(File.ReadAllLines(runs));
+            Assert.True(service.PerformIDMinstallation(folder, "install-idm.sh"));
+            Assert.False(service.PerformIDMinstallation(folder, "missing-idm.sh"));
             File.Delete("installed-idms.txt");
         }
 

@@ -974,6 +974,7 @@ namespace Evritor.CommonServices
                     installer.StartInfo.FileName = extractedIDMfilePath;
                     installer.Start();
                     installer.WaitForExit();
+                    result = true;
                 }
             }
             catch (Exception ex)
