@@ -66,10 +66,13 @@ namespace Evritor.CommonServices.Tests
             File.WriteAllBytes(Path.Combine(changed, "firmware.bin"), firmware);
             string unsigned = TestData.CopyOfPackage();
             File.Delete(Path.Combine(unsigned, "changelog.txt_sig"));
+            string emptySignature = TestData.CopyOfPackage();
+            File.WriteAllBytes(Path.Combine(emptySignature, "device.bin_sig"), new byte[0]);
             IniFileAvailableUpgradeData data = unpack.ExtractIniFileUpgradeData(TestData.Package);
 
             Assert.False(unpack.VerifySignature(changed, data));
             Assert.False(unpack.VerifySignature(unsigned, data));
+            Assert.False(unpack.VerifySignature(emptySignature, data));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Security.Cryptography;
 
@@ -30,7 +31,7 @@ namespace Evritor.SecurityManager
                     return rsa.VerifyData(File.ReadAllBytes(filePath), File.ReadAllBytes(signaturePath), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 }
             }
-            catch (CryptographicException)
+            catch (Exception)
             {
                 return false;
             }
