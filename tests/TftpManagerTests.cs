@@ -59,13 +59,15 @@ namespace Evritor.CommonServices.Tests
             File.WriteAllBytes(Path.Combine(folder, "firmware.bin"), firmware);
             var received = ReceiveOneFile();
 
-            bool uploaded = new TftpManager().DoTFTPUpgrade(folder, "firmware", "127.0.0.1", "firmware.bin", new EurombusOPCService(), Row());
+            var manager = new TftpManager();
+            bool uploaded = manager.DoTFTPUpgrade(folder, "firmware", "127.0.0.1", "firmware.bin", new EurombusOPCService(), Row());
 
             Assert.True(uploaded);
             Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal("iap.app", received.Result.Name);
             Assert.Equal(new[] { 128, 128, 44 }, received.Result.Blocks);
             Assert.Equal(firmware, received.Result.Data);
+            Assert.False(manager.DoTFTPUpgrade(folder, "firmware", "127.0.0.1", "missing.bin", new EurombusOPCService(), Row()));
         }
 
         [Fact]

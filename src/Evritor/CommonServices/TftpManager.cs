@@ -31,6 +31,7 @@ namespace Evritor.CommonServices
 
         public void PerformTFTPfileUpload(string filepath, string UpgradeType, string ipaddress, string firmwarefilename, int iTFTPBlockSize)
         {
+            flag = false;
             try
             {
                 var client = new TftpClient(ipaddress);
