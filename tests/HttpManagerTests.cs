@@ -41,6 +41,11 @@ namespace Evritor.CommonServices.Tests
             {
                 Assert.True(http.IsDeviceInFUPMode(null, device.Address));
                 Assert.False(http.IsDeviceInOperatorMode(null, device.Address));
+
+                device.StatusJson = "";
+                int asked = device.Paths.Count;
+                Assert.False(http.IsDeviceInConfigMode(null, device.Address, 1));
+                Assert.Equal(asked + 1, device.Paths.Count);
             }
         }
 

@@ -156,7 +156,7 @@ namespace Evritor.CommonServices
         {
             if (deviceStatus == null)
             {
-                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress, numberOfRetries);
             }
 
             if (IsHTTPDeviceStatusValid(deviceStatus) && deviceStatus.status.mode == "fup")
@@ -171,7 +171,7 @@ namespace Evritor.CommonServices
         {
             if (deviceStatus == null)
             {
-                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress, numberOfRetries);
             }
 
             if (IsHTTPDeviceStatusValid(deviceStatus) )
@@ -204,7 +204,7 @@ namespace Evritor.CommonServices
         {
             if (deviceStatus == null)
             {
-                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress, numberOfRetries);
             }
 
             if (IsHTTPDeviceStatusValid(deviceStatus) && deviceStatus.status.mode == "config")
@@ -219,7 +219,7 @@ namespace Evritor.CommonServices
         {
             if (deviceStatus == null)
             {
-                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress);
+                deviceStatus = GetDeviceStatusWithAutoRetries(ipAddress, numberOfRetries);
             }
 
             if (IsHTTPDeviceStatusValid(deviceStatus) && deviceStatus.status.mode == "operator")
