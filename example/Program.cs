@@ -36,6 +36,7 @@ namespace Evritor.Example
             {
                 DeviceTypeID = args[1],
                 DeviceInfo = new DeviceInfo { Type = compatibility.GetDeviceNameFromDeviceID(args[1]), FW = args[2] },
+                VersionToUpgradeHex = unpack.GetHexMajorMinorVersion(args[2].Replace(".", "")),
                 SelectForUpgrade = true
             };
             Console.WriteLine("Device:            " + row.DeviceInfo.Type + " " + row.DeviceInfo.FW);
