@@ -19,6 +19,8 @@ namespace Evritor.CommonServices.Tests
             Assert.True(device.IsEqual(Device("ctl8", "127.0.0.8", "1234")));
             Assert.False(device.IsEqual(Device("ctl8", "127.0.0.8", "5678")));
             Assert.False(Device("ctl7", "127.0.0.7", "").IsEqual(Device("ctl8", "127.0.0.8", "")));
+            Assert.False(new DeviceInfo { IP = "127.0.0.7" }.IsEqual(new DeviceInfo { IP = "127.0.0.8" }));
+            Assert.True(new DeviceInfo { IP = "127.0.0.7" }.IsEqual(new DeviceInfo { IP = "127.0.0.7" }));
         }
 
         [Fact]

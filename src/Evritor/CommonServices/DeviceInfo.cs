@@ -49,17 +49,17 @@ namespace Evritor.CommonServices
         /// <summary>
         /// Compares in a fixed order (host name, then IP, then serial number) and stops at the
         /// first match, so two entries with the same IP but different serial numbers still count as
-        /// one device. The serial test needs this object's serial to be non-empty, so empty serials
-        /// on both sides never match by serial alone. Host names are compared through each object's
-        /// HostName getter, so stored "ctl7" with FQDN on ("ctl7.") does not match stored "ctl7"
-        /// with FQDN off ("ctl7").
+        /// one device. The host-name and serial tests need this object's value to be non-empty, so
+        /// unset or empty names or serials on both sides never match by that value alone. Host
+        /// names are compared through each object's HostName getter, so stored "ctl7" with FQDN on
+        /// ("ctl7.") does not match stored "ctl7" with FQDN off ("ctl7").
         /// </summary>
         public bool IsEqual(DeviceInfo OtherDevice)
         {
             bool bTheSameDevice = false;
 
 
-            if (OtherDevice.HostName == HostName) 
+            if (OtherDevice.HostName == HostName && !String.IsNullOrEmpty(HostName)) 
             {
                 // matched by host name
                 bTheSameDevice = true;
@@ -148,11 +148,11 @@ namespace Evritor.CommonServices
                 // The stored name is normalised on every read, not on write: with
                 // EnableHostNameFQDN on, "ctl7" comes back as "ctl7."; with it off, "ctl7." comes
                 // back as "ctl7". Names of length 0 or 1 skip both checks, so a lone "." is
-                // returned unchanged.
+                // returned unchanged, and a name never set comes back as null.
                 if (EnableHostNameFQDN == true)
                 {
                     string strFQDNDeviceHostname = _hostname;
-                    if (strFQDNDeviceHostname.Length > 1)
+                    if (strFQDNDeviceHostname != null && strFQDNDeviceHostname.Length > 1)
                     {
                         if (strFQDNDeviceHostname[strFQDNDeviceHostname.Length - 1] != '.')
                         {
@@ -165,7 +165,7 @@ namespace Evritor.CommonServices
                 else
                 {
                     string strNoDotDeviceHostname = _hostname;
-                    if (strNoDotDeviceHostname.Length > 1)
+                    if (strNoDotDeviceHostname != null && strNoDotDeviceHostname.Length > 1)
                     {
                         if (strNoDotDeviceHostname[strNoDotDeviceHostname.Length - 1] == '.')
                         {
@@ -511,17 +511,16 @@ namespace Evritor.CommonServices
 
         public void UpdateDeviceTypeAndVersion()
         {
-            // Writes the backing field directly, so DeviceTypeAndVersion raises no notification
-            // from here; call it after Type, FW and PWSet are set. E.g. Type "X", FW "1.2" and
-            // bPWSet false give "X(1.2) - Comms Config Password Not Set", and bPWSet true gives
-            // "X(1.2)".
+            // Sets DeviceTypeAndVersion, which notifies bound views; call it after Type, FW and
+            // PWSet are set. E.g. Type "X", FW "1.2" and bPWSet false give
+            // "X(1.2) - Comms Config Password Not Set", and bPWSet true gives "X(1.2)".
             if (bPWSet == true)
             {
-                _hwTypeAndVersion = Type + "(" + FW + ")";
+                DeviceTypeAndVersion = Type + "(" + FW + ")";
             }
             else
             {
-                _hwTypeAndVersion = Type + "(" + FW + ")" + " - Comms Config Password Not Set";
+                DeviceTypeAndVersion = Type + "(" + FW + ")" + " - Comms Config Password Not Set";
             }
 
         }
