@@ -770,7 +770,7 @@ namespace Evritor.CommonServices
                 eurombusOPCManager.AddPortAndDeviceForSimulation(item.DeviceInfo.Description, sourceCloneFile, out sOPCDeviceName);
 
                 //put the sourceclone into config mode and apply comms parms
-                eurombusOPCManager.PutTheDeviceIntoConfigMode(sOPCDeviceName, sourceCloneFile);
+                eurombusOPCManager.PutTheDeviceIntoConfigMode(sOPCDeviceName, item.PassCode);
 
                 //Write values over the sourceclone now in config mode
                 eurombusOPCManager.WriteCOMMSParameters(GetEFMTDeviceTypeFamily(item), sOPCDeviceName, sEconetAddresses, sMODBUSAddresses, sEtherNetNameMACAddresses,item.PassCode);
