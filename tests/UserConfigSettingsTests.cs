@@ -35,6 +35,9 @@ namespace Evritor.CommonServices.Tests
             settings.TimeToWaitForTheDeviceToGoToFUPmode = "14";
             Assert.Equal(" Maximum timeout  is  255 sec", settings["TftpRetryWaitTime"]);
             Assert.Equal(" Minimum timeout  is 15 sec", settings["TimeToWaitForTheDeviceToGoToFUPmode"]);
+
+            settings.TftpRetryWaitTime = "4O";
+            Assert.Equal(" Timeout must be a whole number of seconds", settings["TftpRetryWaitTime"]);
         }
 
         [Fact]

@@ -93,7 +93,10 @@ namespace Evritor.CommonServices
             {
                 _tftpRetryWaitTime = value;
                 Notify("TftpRetryWaitTime");
-                AddUpdateAppSettings("TftpRetryWaitTime", TftpRetryWaitTime);
+                if (this["TftpRetryWaitTime"].Length == 0)
+                {
+                    AddUpdateAppSettings("TftpRetryWaitTime", TftpRetryWaitTime);
+                }
             }
         }
 
@@ -112,7 +115,10 @@ namespace Evritor.CommonServices
             {
                 _timeToWaitForTheDeviceToGoToFUPmode = value;
                 Notify("TimeToWaitForTheDeviceToGoToFUPmode");
-                AddUpdateAppSettings("TimeToWaitForTheDeviceToGoToFUPmode", TimeToWaitForTheDeviceToGoToFUPmode);
+                if (this["TimeToWaitForTheDeviceToGoToFUPmode"].Length == 0)
+                {
+                    AddUpdateAppSettings("TimeToWaitForTheDeviceToGoToFUPmode", TimeToWaitForTheDeviceToGoToFUPmode);
+                }
             }
         }
 
@@ -236,7 +242,7 @@ namespace Evritor.CommonServices
                 }
                 catch (Exception)
                 {
-                    return string.Empty;
+                    return " Timeout must be a whole number of seconds";
                 }
             }
         }
