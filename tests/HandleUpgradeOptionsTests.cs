@@ -77,5 +77,18 @@ namespace Evritor.CommonServices.Tests
             Assert.False(handler.CheckIfTheUpgradeIsSuccessful("bad", "V5.31", ref message));
             Assert.StartsWith("The Device version status is bad", message);
         }
+
+        [Fact]
+        public void CheckIfTheBootUpgradeIsSuccessful_LooksForTheBootVersionInTheDevicesStatus()
+        {
+            using (var device = new DeviceWebServer("{\"status\":{\"mode\":\"fup\"},\"version\":{\"boot\":\"0504\"}}"))
+            {
+                Assert.True(handler.CheckIfTheBootUpgradeIsSuccessful(device.Address, "0504"));
+                Assert.False(handler.CheckIfTheBootUpgradeIsSuccessful(device.Address, "0531"));
+
+                device.StatusJson = "{\"status\":{\"mode\":\"fup\"}}";
+                Assert.False(handler.CheckIfTheBootUpgradeIsSuccessful(device.Address, "0504"));
+            }
+        }
     }
 }

@@ -55,6 +55,7 @@ namespace Evritor.CommonServices.Tests
             Assert.True(http.IsDeviceInBootUpgradeMode(Status("fup", device: "0005"), null));
             Assert.False(http.IsDeviceInBootUpgradeMode(Status("fup", device: "0531"), null));
             Assert.False(http.IsDeviceInBootUpgradeMode(Status("operator", device: "0005"), null));
+            Assert.False(http.IsDeviceInBootUpgradeMode(Newtonsoft.Json.JsonConvert.DeserializeObject<DeviceStatus>("{\"status\":{\"mode\":\"fup\"},\"version\":{}}"), null));
             Assert.True(http.IsDeviceInConfigMode(Status("config"), null));
             Assert.True(http.IsDeviceInOperatorMode(Status("operator"), null));
             Assert.False(http.IsDeviceInFUPMode(Status("operator"), null));

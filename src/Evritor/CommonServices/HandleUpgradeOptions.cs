@@ -157,7 +157,7 @@ namespace Evritor.CommonServices
         {
             var devicestatus = GetDeviceStatus(ipaddress);
 
-            if (devicestatus != null)
+            if (new HttpManager().IsHTTPDeviceStatusValid(devicestatus) && devicestatus.version.boot != null)
             {
                 if (devicestatus.version.boot.Contains(iniFileBootVersion))
                 {

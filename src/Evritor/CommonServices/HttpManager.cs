@@ -178,7 +178,7 @@ namespace Evritor.CommonServices
             {
                 if (deviceStatus.status.mode == "fup")
                 {
-                    if (deviceStatus.version.device.Length > 0)
+                    if (deviceStatus.version.device != null && deviceStatus.version.device.Length > 0)
                     {
                         try
                         {
