@@ -45,10 +45,10 @@ namespace Evritor.CommonServices
                 var stream = new StreamReader(response.GetResponseStream());
                 var line = stream.ReadToEnd();
 
-                _deviceStatus = JsonConvert.DeserializeObject<DeviceStatus>(line);
-
                 response.Close();
                 stream.Close();
+
+                _deviceStatus = JsonConvert.DeserializeObject<DeviceStatus>(line);
 
                 return _deviceStatus;
             }

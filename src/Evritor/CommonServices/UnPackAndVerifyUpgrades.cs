@@ -66,27 +66,27 @@ namespace Evritor.CommonServices
             string idm = @filepath + @"\" + upgradeData.IDMname;
             string idm_signature = (@filepath + @"\" + upgradeData.IDMname) + signature;
             
-            if (!System.IO.File.Exists(iniFile1) && !System.IO.File.Exists(iniFile1_signature))
+            if (!System.IO.File.Exists(iniFile1) || !System.IO.File.Exists(iniFile1_signature))
             {
                 return false;
             }
-            if (!System.IO.File.Exists(iniFile1_ChangeLog) && !System.IO.File.Exists(iniFile1_ChangeLog_signature))
+            if (!System.IO.File.Exists(iniFile1_ChangeLog) || !System.IO.File.Exists(iniFile1_ChangeLog_signature))
             {
                 return false;
             }
-            if (!System.IO.File.Exists(boot) && !System.IO.File.Exists(boot_signature))
+            if (!System.IO.File.Exists(boot) || !System.IO.File.Exists(boot_signature))
             {
                 return false;
             }
-            if (!System.IO.File.Exists(firmware) && !System.IO.File.Exists(firmware_signature))
+            if (!System.IO.File.Exists(firmware) || !System.IO.File.Exists(firmware_signature))
             {
                 return false;
             }
-            if (!System.IO.File.Exists(device) && !System.IO.File.Exists(device_signature))
+            if (!System.IO.File.Exists(device) || !System.IO.File.Exists(device_signature))
             {
                 return false;
             }
-            if (!System.IO.File.Exists(idm) && !System.IO.File.Exists(idm_signature))
+            if (!System.IO.File.Exists(idm) || !System.IO.File.Exists(idm_signature))
             {
                 return false;
             }
@@ -282,7 +282,7 @@ namespace Evritor.CommonServices
                 versionstring = st[0] + st[1];
             }
 
-            return int.Parse(Regex.Match(versionstring, @"\d+").Value.Substring(1, 2));
+            return int.Parse(Regex.Match(versionstring, @"\d+").Value) % 100;
         }
 
         public bool IsVersionABootUpgradeFile(string devVersion)
