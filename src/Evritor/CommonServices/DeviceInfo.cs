@@ -221,7 +221,7 @@ namespace Evritor.CommonServices
                 // AddOnVersion is the low 12 bits of FWNumeric, so it ranges from 0 to 4095; e.g.
                 // FWNumeric 0x00010600 gives 0x600 = 1536, which meets the threshold below, while
                 // 0x000105FF gives 1535 and keeps the passcode prompt.
-                int AddOnVersion = (int)(FWNumeric & 0x00000FFF);
+                int AddOnVersion = FWNumeric & 0x00000FFF;
                 // The three types in this first test always get the comms config prompt. The two
                 // groups of three below get it only from add-on version 1536 up, and any other or
                 // null Type keeps the passcode prompt.

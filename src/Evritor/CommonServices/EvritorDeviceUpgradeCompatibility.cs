@@ -843,7 +843,7 @@ namespace Evritor.CommonServices
 
             if (item.DeviceTypeID.Contains("E800"))
             {
-                uint LastTwoBytes = (uint)(item.VersionToUpgradeHex & 0x00000FFF);
+                int LastTwoBytes = item.VersionToUpgradeHex & 0x00000FFF;
 
                 if (LastTwoBytes >= 0x500)
                 {
@@ -865,7 +865,7 @@ namespace Evritor.CommonServices
             //        EE4400.....0400.E44807DD
             if (item.DeviceTypeID.Contains("E440") || item.DeviceTypeID.Contains("E480"))
             {
-                uint LastTwoBytes = (uint)(item.VersionToUpgradeHex & 0x00000FFF);
+                int LastTwoBytes = item.VersionToUpgradeHex & 0x00000FFF;
 
                 if (LastTwoBytes >= 0x400)
                 {

@@ -243,7 +243,7 @@ namespace Evritor.CommonServices
         /// </summary>
         private bool _retainDeviceCommsParameter = true;
 
-        private ConfigOptions _configOptions = 0;
+        private ConfigOptions _configOptions = ConfigOptions.RestoreConfig;
         private bool _enableEnterUpgradeCloningPassword = true;
         private string _status = string.Empty;
         private string _statusColumnToolTip = string.Empty;
