@@ -158,11 +158,10 @@ namespace Evritor.CommonServices
             }
         }
 
-        public bool VerifyUpgradeOptionsParameters(string sProgressMessagePrefix, FirmwareUpgradeData firmwareUpgradeDeviceInfo, string upfFilePath, bool bSupportsCloning)
+        public bool VerifyUpgradeOptionsParameters(string sProgressMessagePrefix, FirmwareUpgradeData item, string upfFilePath, bool bSupportsCloning)
         {
             try
             {
-                FirmwareUpgradeData item = firmwareUpgradeDeviceInfo;
                 InitializeLocalVariables(item);
 
                 _extractPath = upfFilePath;
@@ -1222,9 +1221,7 @@ namespace Evritor.CommonServices
         {
             try
             {
-                String readValueString = "";
-                eurombusOPCManager.BlockReadMODBUSBytesDirectlyFromDevice(sIPAddress, iMODBUSSlaveAddress, iMODBUSRegisterAddress, iBlockReadSize, out readValueString);
-                sReadValuesAsStringOfWords = readValueString;
+                eurombusOPCManager.BlockReadMODBUSBytesDirectlyFromDevice(sIPAddress, iMODBUSSlaveAddress, iMODBUSRegisterAddress, iBlockReadSize, out sReadValuesAsStringOfWords);
                 return true;
             }
             catch(Exception)
@@ -1242,8 +1239,7 @@ namespace Evritor.CommonServices
             {
                 try
                 {
-                    Int64 readValue = eurombusOPCManager.ReadValueDirectlyFromDevice(sIPAddress, iMODBUSRegisterAddress);
-                    lReadValue = readValue;
+                    lReadValue = eurombusOPCManager.ReadValueDirectlyFromDevice(sIPAddress, iMODBUSRegisterAddress);
                     return true;
                 }
                 catch (Exception)

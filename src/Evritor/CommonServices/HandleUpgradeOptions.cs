@@ -8,9 +8,7 @@ namespace Evritor.CommonServices
     {
         public UpgradeOptions UpdateUpgradeOptions(IniFileAvailableUpgradeData iniFileData, string devVersion)
         {
-            UpgradeOptions upgradeOptions = null;
-
-            upgradeOptions = new UpgradeOptions();
+            UpgradeOptions upgradeOptions = new UpgradeOptions();
 
             if (iniFileData.Upgrades.Contains("boot"))
             {

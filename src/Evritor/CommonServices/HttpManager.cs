@@ -235,7 +235,6 @@ namespace Evritor.CommonServices
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + IPAddress + "/upgrade/boot");
                 String boundary = "***boundaryEvritor***";
-                string fileName = filePath;
 
                 request.Method = "POST";
                 request.ContentType = "multipart/form-data; boundary=" + boundary;
@@ -253,12 +252,12 @@ namespace Evritor.CommonServices
                     stringDataWriter.Write("\r\n--" + boundary + "\r\n");
                     stringDataWriter.Write(
                         "Content-Disposition: form-data;name=\"{0}\";filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n",
-                        "firmware", Path.GetFileName(fileName), "application/octet-stream");
+                        "firmware", Path.GetFileName(filePath), "application/octet-stream");
 
                     stringDataWriter.Flush();
 
                     //Now, write the actual file being streamed
-                    using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                    using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         byte[] buffer = new Byte[1024];
                         int bytesRead = 0;
