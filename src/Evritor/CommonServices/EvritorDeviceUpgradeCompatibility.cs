@@ -309,7 +309,7 @@ namespace Evritor.CommonServices
 
         }
         
-        private bool IsThEPackLiteDeviceAndIniFileCompatible(FirmwareUpgradeData item, IniFileAvailableUpgradeData iniFile)
+        private bool IsTheEPackLiteDeviceAndIniFileCompatible(FirmwareUpgradeData item, IniFileAvailableUpgradeData iniFile)
         {
             //EPack    E1A1 ==> EPack    Lite
             //EPack2PH E1B1 ==> EPack2PH Lite

@@ -124,7 +124,7 @@ namespace Evritor.CommonServices
 
         public bool DoTFTPUpgrade(string extractpath, string upgradetype, string ipaddress, string firmwarefilename, EurombusOPCService eurombusOPCService, FirmwareUpgradeData item, int idefaultTFTPBlockSize = 128, bool breduceTFTPBlockSizeOnRetry = false)
         {
-            bool bFinalSuitcess = false;
+            bool bFinalSuccess = false;
 
             try
             {
@@ -153,7 +153,7 @@ namespace Evritor.CommonServices
 
                     if (tftpupload)
                     {
-                        bFinalSuitcess = true;
+                        bFinalSuccess = true;
                         break;
                     }
                     else
@@ -174,7 +174,7 @@ namespace Evritor.CommonServices
                     }
                 }
 
-                return bFinalSuitcess;
+                return bFinalSuccess;
             }
             catch (Exception)
             {

@@ -465,11 +465,11 @@ namespace Evritor.CommonServices
             // true, so any unlisted, unknown or null type is allowed, and only the three in the
             // false case are refused. When allowed, it sets the flag and re-runs
             // UpdateCloneConfigOptionsCombobox, which moves the row to UploadNewConfig at once.
-            bool bEnablLoadNewCloneFileOnlyOption = true;
+            bool bEnableLoadNewCloneFileOnlyOption = true;
 
             if (_disableChangesWhilePerformingUpgrade == true)
             {
-                bEnablLoadNewCloneFileOnlyOption = false;
+                bEnableLoadNewCloneFileOnlyOption = false;
             }
             else
             {
@@ -477,34 +477,34 @@ namespace Evritor.CommonServices
                 {
                     case "EPack":
                     case "Mini8":
-                        bEnablLoadNewCloneFileOnlyOption = true;
+                        bEnableLoadNewCloneFileOnlyOption = true;
                         break;
 
                     case "EPack2PH":
                     case "EPack3PH":
-                        bEnablLoadNewCloneFileOnlyOption = true;
+                        bEnableLoadNewCloneFileOnlyOption = true;
                         break;
 
                     case "EPackLite":
                     case "EPackLite2PH":
                     case "EPackLite3PH":
-                        bEnablLoadNewCloneFileOnlyOption = false;
+                        bEnableLoadNewCloneFileOnlyOption = false;
                         break;
 
                     // all comms fw
                     case "EPC2000":
                     case "3500":
-                        bEnablLoadNewCloneFileOnlyOption = true;
+                        bEnableLoadNewCloneFileOnlyOption = true;
                         break;
                 }
-                if (bEnablLoadNewCloneFileOnlyOption == true)
+                if (bEnableLoadNewCloneFileOnlyOption == true)
                 {
                     _enablePerformLoadNewCloneFileOnlyOption = true;
                     UpdateCloneConfigOptionsCombobox();
                 }
 
             }
-            return bEnablLoadNewCloneFileOnlyOption;
+            return bEnableLoadNewCloneFileOnlyOption;
 
 
 
