@@ -537,21 +537,21 @@ namespace Evritor.CommonServices
         {
             // 3109 to check for pn or non pn , 3100 PN protocol option
             bool bPNNetworkWarning = false;
-            int RegisterAddressToReadToCheckPRoNetIO = 0;
+            int RegisterAddressToReadToCheckProfinetIO = 0;
             int RegisterAddressToReadToCheckPNProtocol = 0;
             switch (Type)
             {
-                case "EPack": RegisterAddressToReadToCheckPRoNetIO = 3109;
+                case "EPack": RegisterAddressToReadToCheckProfinetIO = 3109;
                     RegisterAddressToReadToCheckPNProtocol = 3100; 
                     break;
 
                 case "EPack2PH":
-                     RegisterAddressToReadToCheckPRoNetIO = 3109;
+                     RegisterAddressToReadToCheckProfinetIO = 3109;
                     RegisterAddressToReadToCheckPNProtocol = 3100;
                     break;
 
                 case "EPack3PH":
-                     RegisterAddressToReadToCheckPRoNetIO = 3109;
+                     RegisterAddressToReadToCheckProfinetIO = 3109;
                     RegisterAddressToReadToCheckPNProtocol = 3100;
                     break;
 
@@ -560,17 +560,17 @@ namespace Evritor.CommonServices
 
             }
 
-            if (RegisterAddressToReadToCheckPRoNetIO > 0)
+            if (RegisterAddressToReadToCheckProfinetIO > 0)
             {
                 // A new EurombusOPCService is created on each call and not kept beyond it.
                 EurombusOPCService RDEurombus = new EurombusOPCService();
                 long lRegisterValueRead = -1;
                 long lPNProtocolOption = -1;
-                bool bReadReadPRoNetIOResultStatus = RDEurombus.ReadValueDirectlyFromDevice(NetworkNameForEFMT, RegisterAddressToReadToCheckPRoNetIO, out lRegisterValueRead);
+                bool bReadProfinetIOResultStatus = RDEurombus.ReadValueDirectlyFromDevice(NetworkNameForEFMT, RegisterAddressToReadToCheckProfinetIO, out lRegisterValueRead);
                 // The && short-circuits, so a failed first read skips the second and leaves
                 // lPNProtocolOption at its initial -1.
-                bool bReadPNProtocolOptionStatus = bReadReadPRoNetIOResultStatus && RDEurombus.ReadValueDirectlyFromDevice(NetworkNameForEFMT, RegisterAddressToReadToCheckPNProtocol, out lPNProtocolOption);
-                if (bReadReadPRoNetIOResultStatus == true && bReadPNProtocolOptionStatus == true)
+                bool bReadPNProtocolOptionStatus = bReadProfinetIOResultStatus && RDEurombus.ReadValueDirectlyFromDevice(NetworkNameForEFMT, RegisterAddressToReadToCheckPNProtocol, out lPNProtocolOption);
+                if (bReadProfinetIOResultStatus == true && bReadPNProtocolOptionStatus == true)
                 {
                     // Both results start at -1; a read reported as successful that still leaves a
                     // negative value is treated as no warning.
@@ -752,16 +752,16 @@ namespace Evritor.CommonServices
 
                 try
                 {
-                    System.Net.IPAddress strDeviceIPAddress = System.Net.IPAddress.Parse(IP);
+                    System.Net.IPAddress deviceIPAddress = System.Net.IPAddress.Parse(IP);
                     // Compares the two enum names as strings. InterNetwork is the IPv4 member of
                     // both AddressFamily and ProtocolFamily, so IPv6 addresses fail this test.
-                    if (strDeviceIPAddress.AddressFamily.ToString() == System.Net.Sockets.ProtocolFamily.InterNetwork.ToString())
+                    if (deviceIPAddress.AddressFamily.ToString() == System.Net.Sockets.ProtocolFamily.InterNetwork.ToString())
                     {
-                        byte[] blip = strDeviceIPAddress.GetAddressBytes();
-                        if (blip.Length == 4)
+                        byte[] ipAddressBytes = deviceIPAddress.GetAddressBytes();
+                        if (ipAddressBytes.Length == 4)
                         {
 
-                            if (blip[0] == 169 && blip[1] == 254)
+                            if (ipAddressBytes[0] == 169 && ipAddressBytes[1] == 254)
                             {
                                 bSelfAssignedLinkLocal = true;
                             }
@@ -784,20 +784,20 @@ namespace Evritor.CommonServices
         {
             // 3109 to check for pn or non pn
             bool bDHCPLinkLocalWarning = false;
-            int RegisterAddressToReadToCheckPRoNetIO = 0;
+            int RegisterAddressToReadToCheckProfinetIO = 0;
 
             switch (Type)
             {
                 case "EPack":
-                    RegisterAddressToReadToCheckPRoNetIO = 3109;
+                    RegisterAddressToReadToCheckProfinetIO = 3109;
                     break;
 
                 case "EPack2PH":
-                    RegisterAddressToReadToCheckPRoNetIO = 3109;
+                    RegisterAddressToReadToCheckProfinetIO = 3109;
                     break;
 
                 case "EPack3PH":
-                    RegisterAddressToReadToCheckPRoNetIO = 3109;
+                    RegisterAddressToReadToCheckProfinetIO = 3109;
                     break;
 
                 case "EPC2000":
@@ -805,13 +805,13 @@ namespace Evritor.CommonServices
 
             }
 
-            if (RegisterAddressToReadToCheckPRoNetIO > 0)
+            if (RegisterAddressToReadToCheckProfinetIO > 0)
             {
                 EurombusOPCService RDEurombus = new EurombusOPCService();
-                long lValueReadRegisterPRoNetIO = -1;
-                bool bReadReadPRoNetIOResultStatus = RDEurombus.ReadValueDirectlyFromDevice(NetworkNameForEFMT, RegisterAddressToReadToCheckPRoNetIO, out lValueReadRegisterPRoNetIO);
+                long lValueReadRegisterProfinetIO = -1;
+                bool bReadProfinetIOResultStatus = RDEurombus.ReadValueDirectlyFromDevice(NetworkNameForEFMT, RegisterAddressToReadToCheckProfinetIO, out lValueReadRegisterProfinetIO);
 
-                if (bReadReadPRoNetIOResultStatus == true)
+                if (bReadProfinetIOResultStatus == true)
                 {
                     switch (Type)
                     {
@@ -820,7 +820,7 @@ namespace Evritor.CommonServices
                         case "EPack2PH":
 
                         case "EPack3PH":
-                            if (lValueReadRegisterPRoNetIO == 1)
+                            if (lValueReadRegisterProfinetIO == 1)
                             {
                                 string strBytesResult = string.Empty;
                                 int iBytesToRead = 2;
@@ -832,7 +832,7 @@ namespace Evritor.CommonServices
                                         // Parsing into string arrays
                                         string[] strarresult = strBytesResult.Split(',');
 
-                                    int longBytes = 0;
+                                    int iIPAddress = 0;
                                     foreach (string strBytes in strarresult)
                                         {
 
@@ -844,13 +844,13 @@ namespace Evritor.CommonServices
                                            // below widens both sides to long. The sign-extended
                                            // upper bits are then cleared, so 0xA9FE0000 =
                                            // 2851995648 still matches.
-                                           longBytes = longBytes * 256 * 256 + BytesResult;
+                                           iIPAddress = iIPAddress * 256 * 256 + BytesResult;
 
 
                                         }
 
                                     // d169.254.0.0 = 2851995648
-                                    if ((longBytes & 0xFFFF0000) == 2851995648)
+                                    if ((iIPAddress & 0xFFFF0000) == 2851995648)
                                     {
                                         bDHCPLinkLocalWarning = true;
                                     }

@@ -995,7 +995,7 @@ namespace Evritor.CommonServices
             }
         }
 
-        public bool FindOPCPath(string serialno, string ipAaddress, out string opcPath)
+        public bool FindOPCPath(string serialno, string ipAddress, out string opcPath)
         {
             try
             {
@@ -1005,7 +1005,7 @@ namespace Evritor.CommonServices
                 opcPath = string.Empty;
                 for (int i = 0; i < 5; i++)
                 {
-                    eurombusOPCManager.FindOPCPath(serialno, ipAaddress, out opcPath);
+                    eurombusOPCManager.FindOPCPath(serialno, ipAddress, out opcPath);
                     if (!string.IsNullOrEmpty(opcPath))
                     {
                         responseFound = true;
@@ -1158,13 +1158,13 @@ namespace Evritor.CommonServices
             {
 
                 //get the path of iDevPWSetup.exe from the registry - described in KBA 2981
-                string dPWSetuppath = "";
+                string sPWSetupPath = "";
                 if (bSetPasswordAndQuit)
-                    dPWSetuppath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\iDevPWSetupConsole.exe", "", "");
+                    sPWSetupPath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\iDevPWSetupConsole.exe", "", "");
                 else
-                    dPWSetuppath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\iDevPWSetup.exe", "", "");
+                    sPWSetupPath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\iDevPWSetup.exe", "", "");
 
-                if (dPWSetuppath != null && (dPWSetuppath.Length > 0))
+                if (sPWSetupPath != null && (sPWSetupPath.Length > 0))
                 {
                     //launch the iDevPWSetup application and wait
                     try
@@ -1173,7 +1173,7 @@ namespace Evritor.CommonServices
                         {
                             StartInfo =
                             {
-                                FileName = dPWSetuppath,
+                                FileName = sPWSetupPath,
                                 Arguments = args
                             }
                         };
@@ -1258,8 +1258,8 @@ namespace Evritor.CommonServices
 
             try
             {
-                int bIndicateFloatDataTypewfd = bUseIEEE ? 1 : 0;
-                if (eurombusOPCManager.WriteValueDirectlyToDevice(sIPAddress, iMODBUSRegisterAddress, bIndicateFloatDataTypewfd, iWriteValue) >= 0)
+                int iIndicateFloatDataType = bUseIEEE ? 1 : 0;
+                if (eurombusOPCManager.WriteValueDirectlyToDevice(sIPAddress, iMODBUSRegisterAddress, iIndicateFloatDataType, iWriteValue) >= 0)
                     result = true;
                 else
                     result = false;

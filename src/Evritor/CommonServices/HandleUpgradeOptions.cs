@@ -113,12 +113,12 @@ namespace Evritor.CommonServices
                     sErrorMessage = "The Device version status is bad. Please perform upgrade once again or contact Evritor Team";
                     return false;
                 }
-                string replacePattern = DevVer;
+                string devver = DevVer;
 
-                if (replacePattern.Contains("."))
+                if (devver.Contains("."))
                 {
-                    string[] st = replacePattern.Split('.');
-                    replacePattern = st[0] + st[1];
+                    string[] st = devver.Split('.');
+                    devver = st[0] + st[1];
                 }
 
                 string avail_ver = AvailVer;
@@ -130,7 +130,7 @@ namespace Evritor.CommonServices
                 }
 
                 int av_ver = int.Parse(Regex.Match(avail_ver, @"\d+").Value);
-                int dev_ver = int.Parse(Regex.Match(replacePattern, @"\d+").Value);
+                int dev_ver = int.Parse(Regex.Match(devver, @"\d+").Value);
 
                 if (av_ver == dev_ver)
                 {

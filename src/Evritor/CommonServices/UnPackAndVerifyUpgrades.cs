@@ -48,11 +48,11 @@ namespace Evritor.CommonServices
             if (System.IO.Directory.Exists(filepath) == false) return false;
             string signature = "_sig";
 
-            string iniFile1 = @filepath + @"\index.ini";
-            string iniFile1_signature = @filepath + @"\index.ini" + signature;
+            string iniFile = @filepath + @"\index.ini";
+            string iniFile_signature = @filepath + @"\index.ini" + signature;
 
-            string iniFile1_ChangeLog = @filepath + "\\" + upgradeData.ChangeLog;
-            string iniFile1_ChangeLog_signature = (@filepath + "\\" + upgradeData.ChangeLog) + signature;
+            string changeLog = @filepath + "\\" + upgradeData.ChangeLog;
+            string changeLog_signature = (@filepath + "\\" + upgradeData.ChangeLog) + signature;
 
             string boot = @filepath + @"\" + upgradeData.BootFile;
             string boot_signature = (@filepath + @"\" + upgradeData.BootFile)  + signature;
@@ -66,11 +66,11 @@ namespace Evritor.CommonServices
             string idm = @filepath + @"\" + upgradeData.IDMname;
             string idm_signature = (@filepath + @"\" + upgradeData.IDMname) + signature;
             
-            if (!System.IO.File.Exists(iniFile1) || !System.IO.File.Exists(iniFile1_signature))
+            if (!System.IO.File.Exists(iniFile) || !System.IO.File.Exists(iniFile_signature))
             {
                 return false;
             }
-            if (!System.IO.File.Exists(iniFile1_ChangeLog) || !System.IO.File.Exists(iniFile1_ChangeLog_signature))
+            if (!System.IO.File.Exists(changeLog) || !System.IO.File.Exists(changeLog_signature))
             {
                 return false;
             }
@@ -267,9 +267,9 @@ namespace Evritor.CommonServices
                 versionstring = st[0] + st[1];
             }
 
-            int av_ver = int.Parse(Regex.Match(versionstring, @"\d+").Value);
+            int version_num = int.Parse(Regex.Match(versionstring, @"\d+").Value);
 
-            return av_ver / 100;
+            return version_num / 100;
         }
 
         public int GetMinorVersionNumber(string devVersion)
